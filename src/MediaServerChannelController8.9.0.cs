@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using GrassValley.Mseries.AppServer;
-using GrassValley.Mseries.Status.Common;
 using GrassValley.Mseries.Control;
 
 using MediaServerChannelControllerGlobals;

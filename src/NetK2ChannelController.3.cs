@@ -2,9 +2,6 @@ using System;
 using System.Net.Sockets;
 using System.Collections.Generic;
 using GrassValley.Mseries.Control;
-using GrassValley.Mseries.Control.Timecode;
-using GrassValley.Mseries.Control.Platform;
-using GrassValley.Mseries.Control.Core.Tracing;
 using GrassValley.Mseries.AppServer;
 using GrassValley.Mseries.MediaMgr;
 using GrassValley.Mseries.Editor;
@@ -12,13 +9,7 @@ using GrassValley.Mseries.ChanStatus;
 using GrassValley.Mseries.ConfigMgr;
 using GrassValley.Mseries.Status;
 using GrassValley.Mseries.TransferQueue;
-using ChannelControllerGlobals;
 using MediaServerChannelControllerGlobals;
-using MediaServerMgr;
-using MediaServerStatusMgr;
-using ChannelControlDispatcher;
-using ChannelController;
-using MediaServerMonitor;
 using MediaServerChannelController;
 
 namespace MediaServerChannelController

@@ -10,7 +10,7 @@ using GrassValley.Mseries.ConfigMgr;
 
 namespace MediaServerChannelController
 {
-    public partial class NetK2ChannelController : MediaServerChannelControllerGlobals.MediaServerChannelController
+    public partial class NetK2ChannelController : MediaServerChannelController
     {
         public bool SetChannelToPlayer(int chanIndex)
         {            

@@ -1,8 +1,6 @@
 using System;
 using GrassValley.Mseries.Control;
-using Container = GrassValley.Mseries.Control.Container;
 
-using Constant = MediaServerChannelControllerGlobals.MediaServerChannelControllerGlobals;
 using LogType = MediaServerChannelControllerGlobals.LogType;
 
 namespace MediaServerChannelController
