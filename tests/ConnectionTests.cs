@@ -54,8 +54,12 @@ namespace MediaServerChannelController.Tests
             Assert.True(controller.IsDisposable);
             Assert.True(controller.SystemRestart());
             Assert.False(controller.IsConnected());
+            Assert.False(controller.IsClipExist("Opener"));
+            Assert.True(controller.IsMediaMgrSuspended());
             Assert.True(controller.OpenConnection("localhost"));
             Assert.True(controller.IsConnected());
+            Assert.False(controller.IsMediaMgrSuspended());
+            Assert.True(controller.IsClipExist("Opener"));
         }
     }
 }
