@@ -503,6 +503,9 @@ namespace MediaServerChannelController
                     return false;
                 }
 
+                Log(LogType.LOG_TYPE_DEBUG, "[{0}] Pre StripeTimecode [{1}][{2}][{3}]\t{4}", m_strServerName, strClip, totalFrame, dropFrameStatus, Environment.TickCount);
+                ed.StripeTimecode(new TC(0).ToString(), totalFrame, dropFrameStatus);
+                Log(LogType.LOG_TYPE_DEBUG, "[{0}] Post StripeTimecode [{1}][{2}][{3}]\t{4}", m_strServerName, strClip, totalFrame, dropFrameStatus, Environment.TickCount);
                 return true;
             }
             catch (Exception ex)
@@ -684,11 +687,8 @@ namespace MediaServerChannelController
 
         private bool IsVideoTrack(string trackType)
         {
-            // The comparison ignores case. These three type names are what
-            // ReadVersionEightTrackInfo treats as the video set.
-            if (string.Compare(trackType, "AudioTrack", true) == 0
-                || string.Compare(trackType, "TimecodeTrack", true) == 0
-                || string.Compare(trackType, "VideoTrack", true) == 0)
+            // The comparison ignores case.
+            if (string.Compare(trackType, "VideoTrack", true) == 0)
             {
                 return true;
             }
