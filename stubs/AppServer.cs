@@ -37,7 +37,7 @@ namespace GrassValley.Mseries.AppServer
         private int m_nGeneration = -1;  // the server generation connected to; -1 when not connected
         internal int m_nAppServers;
         /// <summary>Kept as given: sign-in is not played, any user is accepted.</summary>
-        public string UserName, Password, Domain;
+        internal string UserName, Password, Domain;
 
         public void SetHost(string host)
         {

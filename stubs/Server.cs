@@ -16,10 +16,10 @@ namespace MediaServerStandIn
     {
         /// <summary>Reported as the software version; tests may set an older one.</summary>
         public static string SoftwareVersion;
-        public static string BoardInfo;
+        internal static string BoardInfo;
         /// <summary>Raised by every restart; what was made before it is stale.</summary>
-        public static int Generation { get; private set; }
-        public static XmlDocument Config;
+        internal static int Generation { get; private set; }
+        internal static XmlDocument Config;
         internal static string CurrentVolume, CurrentBin;
         internal static List<Volume> Volumes = new List<Volume>();
         internal static List<Clip> Clips = new List<Clip>();

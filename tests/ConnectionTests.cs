@@ -52,6 +52,9 @@ namespace MediaServerChannelController.Tests
             Assert.Equal(26, controller.GetClipStoreBoardId());
             Assert.True(controller.IsVersionEight);
             Assert.True(controller.IsDisposable);
+            Server.SoftwareVersion = "7.0.0.1";
+            Assert.False(controller.IsDisposable);
+            Assert.False(controller.IsVersionEight);
             Assert.True(controller.SystemRestart());
             Assert.False(controller.IsConnected());
             Assert.False(controller.IsClipExist("Opener"));
