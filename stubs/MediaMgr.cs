@@ -221,6 +221,14 @@ namespace MediaServerStandIn
         {
         }
 
+        /// <summary>Operations complete when invoked; the handle reports their result.</summary>
+        private int Start(AsyncOp op)
+        {
+            int handle = Server.NewHandle();
+            m_asyncOps[handle] = op;
+            return handle;
+        }
+
         /// <summary>There is no media to gather, so consolidation completes at once.</summary>
         public int InvokeConsolidateMedia(string uri)
         {
@@ -228,9 +236,7 @@ namespace MediaServerStandIn
             AsyncOp op = new AsyncOp { Uri = uri };
             if (Server.FindClip(uri) == null)
                 op.Errors.Add("No such asset [" + uri + "]");
-            int handle = Server.NewHandle();
-            m_asyncOps[handle] = op;
-            return handle;
+            return Start(op);
         }
 
         public int InvokeRenameBin(string binUri, string newName)
@@ -245,9 +251,7 @@ namespace MediaServerStandIn
             {
                 op.Errors.Add(e.Message);
             }
-            int handle = Server.NewHandle();
-            m_asyncOps[handle] = op;
-            return handle;
+            return Start(op);
         }
 
         public void GetAsyncStatus(int handle, out int percentage, out string currentUri, out int errorCount)

@@ -16,7 +16,7 @@ namespace MediaServerChannelController.Tests
             Assert.True(controller.OpenConnection("localhost"));
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             controller.CloseConnection();
         }

@@ -14,6 +14,12 @@ namespace MediaServerChannelController.Tests
             Directory.CreateDirectory(folder);
         }
 
+        public override void Dispose()
+        {
+            base.Dispose();
+            Directory.Delete(folder, true);
+        }
+
         [Fact]
         public void ImportsAndExportsClips()
         {
