@@ -273,5 +273,6 @@ namespace MediaServerStandIn
     internal class XfrItem
     {
         public int State, Percentage, ErrorCode;
+        public string Source, Destination, Kind;
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the media server's SDK: the transfer queue. Declares only the members that the
-// library calls. It carries an item out when it is added: an import reads a file on this machine
-// into a clip of the in-memory store in Server.cs, an export writes a clip's track XML to a file.
+// library calls. An added item stays queued until its status is first read, and is carried out
+// then: an import reads a file on this machine into a clip of the in-memory store in Server.cs, an
+// export writes a clip's track XML to a file. An aborted item is never carried out.
 using System;
 using System.IO;
 using GrassValley.Mseries.TransferQueue;
@@ -23,7 +24,7 @@ namespace MediaServerStandIn
 {
     internal class TransferQueue : IXfrQueue
     {
-        private const int STATE_COMPLETED = 2, STATE_ERROR = 3, STATE_CANCEL_PENDING = 4;
+        private const int STATE_QUEUED = 0, STATE_COMPLETED = 2, STATE_ERROR = 3, STATE_CANCEL_PENDING = 4;
 
         /// <summary>A file path from "localhost/&lt;type&gt;File/&lt;path&gt;", on this machine only.</summary>
         private static string FilePath(string location)
@@ -35,18 +36,23 @@ namespace MediaServerStandIn
 
         public void AddXfrItem(string source, string destination, string kind, out int token)
         {
-            XfrItem item = new XfrItem();
             token = Server.NewHandle();
-            Server.XfrItems[token] = item;
+            Server.XfrItems[token] = new XfrItem { Source = source, Destination = destination, Kind = kind };
+        }
+
+        /// <summary>Carries a queued item out: completed with 100 %, or error with the exception's HResult.</summary>
+        private static void Run(XfrItem item)
+        {
+            string source = item.Source, destination = item.Destination;
             try
             {
-                if (kind == "Import File")
+                if (item.Kind == "Import File")
                 {
                     Clip clip = new Clip { MovieSize = (uint)new FileInfo(FilePath(source)).Length };
                     Server.Place(clip, Server.After(destination, 2));
                     Server.Clips.Add(clip);
                 }
-                else if (kind == "Send to File")
+                else if (item.Kind == "Send to File")
                 {
                     string volume, bin, name;
                     Server.Split(Server.After(source, 2), out volume, out bin, out name);
@@ -56,7 +62,7 @@ namespace MediaServerStandIn
                     File.WriteAllText(FilePath(destination), clip.TrackXml());
                 }
                 else
-                    throw new NotSupportedException("Unknown transfer [" + kind + "]");
+                    throw new NotSupportedException("Unknown transfer [" + item.Kind + "]");
                 item.State = STATE_COMPLETED;
                 item.Percentage = 100;
             }
@@ -67,10 +73,12 @@ namespace MediaServerStandIn
             }
         }
 
-        /// <summary>"state", "percentage" and "errorcode"; an unknown token throws.</summary>
+        /// <summary>"state", "percentage" and "errorcode"; an unknown token throws. A queued item runs first.</summary>
         public void GetXfrItemProperty(int token, string name, out object value)
         {
             XfrItem item = Server.XfrItems[token];
+            if (item.State == STATE_QUEUED)
+                Run(item);
             value = name == "state" ? item.State : name == "percentage" ? item.Percentage : name == "errorcode" ? (object)item.ErrorCode : null;
         }
 

@@ -48,6 +48,22 @@ namespace MediaServerChannelController.Tests
         }
 
         [Fact]
+        public void AbortsAQueuedImport()
+        {
+            string file = Path.Combine(folder, "in.mxf");
+            File.WriteAllBytes(file, new byte[16]);
+            int token;
+            float percentage;
+            XfrOpState state;
+            int errorCode;
+            Assert.True(controller.ImportClip("localhost", "V:/promos/Incoming", file, out token));
+            Assert.True(controller.AbortClipTransfer(token));
+            controller.CheckTransferStatus(token, out percentage, out state, out errorCode);
+            Assert.Equal(XfrOpState.XFER_CANCEL_PENDING, state);
+            Assert.False(controller.IsClipExist("V:/promos/Incoming"));
+        }
+
+        [Fact]
         public void FailsTheImportOfAMissingFile()
         {
             int token;
