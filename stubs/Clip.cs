@@ -86,6 +86,12 @@ namespace MediaServerStandIn
             return (minutes * 60 + f[2]) * Fps + f[3] - (IsDropFrame ? 2 * (minutes - minutes / 10) : 0);
         }
 
+        /// <summary>The share of the movie size that so many of the clip's frames take.</summary>
+        public uint SizeOf(int frames)
+        {
+            return Length == 0 ? 0 : (uint)((long)MovieSize * frames / Length);
+        }
+
         public int Count(string kind)
         {
             return Tracks.Count(t => t.Kind == kind);

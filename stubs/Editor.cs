@@ -51,12 +51,7 @@ namespace MediaServerStandIn
             if (m_clip == null)
             {
                 m_clip = new Clip();
-                string volume, bin, name;
-                Server.Split(Server.After(uri, 4), out volume, out bin, out name);
-                Server.RequireBin(volume, bin);
-                m_clip.Volume = volume;
-                m_clip.Bin = bin;
-                m_clip.Name = name;
+                Server.Place(m_clip, Server.After(uri, 4));
             }
         }
 
@@ -94,7 +89,7 @@ namespace MediaServerStandIn
 
         private void Scale(Clip clip, int newLength)
         {
-            clip.MovieSize = clip.Length == 0 ? 0 : (uint)((long)clip.MovieSize * newLength / clip.Length);
+            clip.MovieSize = clip.SizeOf(newLength);
             clip.Length = newLength;
             clip.Modified = DateTime.Now;
         }
@@ -154,7 +149,7 @@ namespace MediaServerStandIn
                 m_clip.FirstFrame = source.FirstFrame + from;
                 m_clip.Tracks = source.Tracks.ToList();
             }
-            m_clip.MovieSize += source.Length == 0 ? 0 : (uint)((long)source.MovieSize * (to - from) / source.Length);
+            m_clip.MovieSize += source.SizeOf(to - from);
             m_clip.Length += to - from;
             if (m_clip.MarkOut >= at)
                 m_clip.MarkOut += to - from;
