@@ -120,7 +120,8 @@ namespace MediaServerChannelController
             {
                 foreach (ISimplePlayerRecorder value in ValueList)
                 {
-                    value.Dispose();
+                    if (value != null)
+                        value.Dispose();
 
                 }
             }

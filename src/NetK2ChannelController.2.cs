@@ -367,9 +367,9 @@ namespace MediaServerChannelController
                 hOp = media3.InvokeConsolidateMedia(GetURI(strClip));
 
                 int percentage = 0;
-                // Polls until the operation reports 100 percent. The status call, the 100 ms sleep
-                // and the close all run on every pass. A non-null error or URI list from the close
-                // returns false, so the clip is not deleted.
+                // Polls until the operation reports 100 percent, with a 100 ms sleep on every pass,
+                // then closes it. A non-null error or URI list from the close returns false, so the
+                // clip is not deleted.
                 while (percentage < 100)
                 {
                     // retrieve progress percentage data
@@ -377,10 +377,10 @@ namespace MediaServerChannelController
                     int nErrors = 0;
                     media3.GetAsyncStatus(hOp, out percentage, out message, out nErrors);
                     System.Threading.Thread.Sleep(100);
-                    media3.CloseAsyncOp(hOp, out errList, out errUriList);
-                    if (errList != null || errUriList != null)
-                        return false;
                 }
+                media3.CloseAsyncOp(hOp, out errList, out errUriList);
+                if (errList != null || errUriList != null)
+                    return false;
                 
                 // now delete it.
                 Log(LogType.LOG_DEBUG, "[{0}] Pre DeleteAsset [{1}]\t{2}", m_strServerName, strClip, Environment.TickCount);

@@ -131,7 +131,7 @@ namespace MediaServerChannelController
                 else
                 {
                     strURI += "V:/";
-                    strURI += NetK2ChannelController.DEFAULT_BIN;
+                    strURI += strBin;
                 }
             }
 

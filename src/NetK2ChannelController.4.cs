@@ -400,7 +400,7 @@ namespace MediaServerChannelController
         {
             Object outValue;
             m_xfrQueue.GetXfrItemProperty(token, "percentage", out outValue);
-            return outValue.ToString();
+            return Convert.ToString(outValue);
         }
 
         /// <summary>

@@ -49,6 +49,7 @@ namespace MediaServerStandIn
         {
             public string Uri;
             public List<string> Errors = new List<string>();
+            public int Tracks, Gathered;
         }
 
         private string m_strHost;
@@ -221,7 +222,7 @@ namespace MediaServerStandIn
         {
         }
 
-        /// <summary>Operations complete when invoked; the handle reports their result.</summary>
+        /// <summary>Operations other than consolidation complete when invoked; the handle reports their result.</summary>
         private int Start(AsyncOp op)
         {
             int handle = Server.NewHandle();
@@ -229,13 +230,16 @@ namespace MediaServerStandIn
             return handle;
         }
 
-        /// <summary>There is no media to gather, so consolidation completes at once.</summary>
+        /// <summary>Consolidation gathers one track of the clip each time its status is read.</summary>
         public int InvokeConsolidateMedia(string uri)
         {
             Check();
             AsyncOp op = new AsyncOp { Uri = uri };
-            if (Server.FindClip(uri) == null)
+            Clip clip = Server.FindClip(uri);
+            if (clip == null)
                 op.Errors.Add("No such asset [" + uri + "]");
+            else
+                op.Tracks = clip.Tracks.Count;
             return Start(op);
         }
 
@@ -258,7 +262,8 @@ namespace MediaServerStandIn
         {
             Check();
             AsyncOp op = m_asyncOps[handle];
-            percentage = 100;
+            op.Gathered = Math.Min(op.Gathered + 1, op.Tracks);
+            percentage = op.Tracks == 0 ? 100 : op.Gathered * 100 / op.Tracks;
             currentUri = op.Uri;
             errorCount = op.Errors.Count;
         }

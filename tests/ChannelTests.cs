@@ -122,6 +122,7 @@ namespace MediaServerChannelController.Tests
             Assert.Equal("Eject", first.State);
             ISimplePlayerRecorder second = ControllerPool.Instance.GetController(1);
             Assert.NotSame(first, second);
+            Assert.Null(ControllerPool.Instance.GetController(9));
             ControllerPool.Instance.CleanChannel(true);
             Assert.Throws<StolenChannelException>(() => second.State);
             Assert.NotSame(second, ControllerPool.Instance.GetController(1));

@@ -204,7 +204,7 @@ namespace MediaServerChannelController.Tests
             int cookie = controller.StartMediaConsolidation("Opener");
             int percentage, errors;
             Assert.True(controller.GetAsyncOperationStatus(cookie, out percentage, out errors));
-            Assert.Equal(new[] { 100, 0 }, new[] { percentage, errors });
+            Assert.Equal(new[] { 25, 0 }, new[] { percentage, errors });
             controller.CompleteMediaConsolidation(cookie);
             Assert.False(controller.GetAsyncOperationStatus(cookie, out percentage, out errors));
 
