@@ -86,7 +86,7 @@ namespace MediaServerChannelController
             }
         }
 
-        private AppServerMgrProxy appServer;
+        private AppServerMgrProxy appServerMgrProxy;
 
         private string appName;
 
@@ -98,16 +98,16 @@ namespace MediaServerChannelController
         protected override ISimplePlayerRecorder Create(int chanIndex)
         {
             ISimplePlayerRecorder recorder = null;
-            if(appServer != null)
+            if(appServerMgrProxy != null)
             {
-                recorder = appServer.GetController(chanIndex) as ISimplePlayerRecorder;
+                recorder = appServerMgrProxy.GetController(chanIndex) as ISimplePlayerRecorder;
             }
             return recorder;
         }
 
-        public void AssignServer(string appName, AppServerMgrProxy appServer)
+        public void AssignServer(string appName, AppServerMgrProxy appServerMgrProxy)
         {
-            this.appServer = appServer;
+            this.appServerMgrProxy = appServerMgrProxy;
             this.appName = appName;
         }
 
@@ -129,23 +129,23 @@ namespace MediaServerChannelController
         }
 
         /// <summary>
-        /// AssignServer must have run first, because appServer is dereferenced without a null
+        /// AssignServer must have run first, because appServerMgrProxy is dereferenced without a null
         /// check.
         /// </summary>
-        public ISimplePlayerRecorder GetController(int ChannelIndex)
+        public ISimplePlayerRecorder GetController(int chanIndex)
         {
-            if(!appServer.IsConnected())
+            if(!appServerMgrProxy.IsConnected())
             {
-                appServer.Connect();
+                appServerMgrProxy.Connect();
             }
 
             // Checked again because Connect may not succeed; if it is still disconnected the
             // result is null.
-            if(appServer.IsConnected())
+            if(appServerMgrProxy.IsConnected())
             {
-                ISimplePlayerRecorder recorder = Find(ChannelIndex);
-                InfoType checkAvai = ControllerValidator(recorder);
-                switch (checkAvai)
+                ISimplePlayerRecorder recorder = Find(chanIndex);
+                InfoType availability = ControllerValidator(recorder);
+                switch (availability)
                 {
                     case InfoType.NORMAL:
                         return recorder;
@@ -154,8 +154,8 @@ namespace MediaServerChannelController
                         {
                             // Evict the stale entry so the next Find asks the server for a fresh
                             // controller; only one retry is made.
-                            Remove(ChannelIndex);
-                            return Retry(ChannelIndex);
+                            Remove(chanIndex);
+                            return Retry(chanIndex);
                         }
                     // A cached null controller ends up here through the NullReferenceException and
                     // stays in the cache.
@@ -202,11 +202,11 @@ namespace MediaServerChannelController
         /// If validation fails the new controller stays cached, and the next GetController checks
         /// it again.
         /// </summary>
-        private ISimplePlayerRecorder Retry(int ChannelIndex)
+        private ISimplePlayerRecorder Retry(int chanIndex)
         {
-            ISimplePlayerRecorder recorder = Find(ChannelIndex);
-            InfoType checkAvai = ControllerValidator(recorder);
-            if (checkAvai == InfoType.NORMAL)
+            ISimplePlayerRecorder recorder = Find(chanIndex);
+            InfoType availability = ControllerValidator(recorder);
+            if (availability == InfoType.NORMAL)
             {
                 return recorder;
             }

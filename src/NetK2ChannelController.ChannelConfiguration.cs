@@ -268,9 +268,9 @@ namespace MediaServerChannelController
         {
             try
             {
-                string queryNTSC = String.Format("//VideoOutput[@id=//Channel[@channelIndex=\"{0}\"]/Video/VideoOutputComponent/@id]/VideoOutputInterpolation", chanIndex);
+                string query = String.Format("//VideoOutput[@id=//Channel[@channelIndex=\"{0}\"]/Video/VideoOutputComponent/@id]/VideoOutputInterpolation", chanIndex);
 
-                if (Exists(queryNTSC))
+                if (Exists(query))
                 {
                     return true;
                 }

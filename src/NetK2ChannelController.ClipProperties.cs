@@ -334,14 +334,14 @@ namespace MediaServerChannelController
                     return false;
                 }
 
-                int markIn = 0;
-                GetThumbnailMark(strClip, out markIn);
+                int currentThumbnailMark = 0;
+                GetThumbnailMark(strClip, out currentThumbnailMark);
 
                 Log(MediaServerChannelControllerGlobals.LogType.LOG_TYPE_INFO, "[{0}] Pre CreateThumbnail [{1}][{2}]\t{3}", m_strServerName, strClip, thumbnailMark, System.Environment.TickCount);
                 simpleEditor.CreateThumbnail(thumbnailMark);
                 Log(MediaServerChannelControllerGlobals.LogType.LOG_TYPE_INFO, "[{0}] Post CreateThumbnail [{1}][{2}]\t{3}", m_strServerName, strClip, thumbnailMark, System.Environment.TickCount);
 
-                GetThumbnailMark(strClip, out markIn);
+                GetThumbnailMark(strClip, out currentThumbnailMark);
 
                 return true;
             }

@@ -200,8 +200,8 @@ namespace MediaServerChannelController
 
                 // The string form of the status is parsed by TC.Assign. The integer form is read
                 // separately under the "timecode" key in GetIntCurrentTimecode.
-                string nTimecode = (string)chanStatus.GetStatus("timecodeStr");
-                tcCurrentTimecode.Assign(nTimecode);
+                string strTimecode = (string)chanStatus.GetStatus("timecodeStr");
+                tcCurrentTimecode.Assign(strTimecode);
                 return true;
             }
             catch (Exception e)

@@ -20,47 +20,46 @@ namespace MediaServerChannelController
     public partial class NetK2ChannelController : MediaServerChannelController
     {
         /// <summary>
-        /// Audio tracks of strClipToAdd are added into strClip. The editor named srcEditor is
-        /// opened on strClip and receives the tracks. The editor named dstEditor is opened on
-        /// strClipToAdd and only supplies the track list. Returns true without changing anything
-        /// when strClipToAdd has no tracks.
+        /// Audio tracks of strClipToAdd are added into strClip. The editor on strClip receives the
+        /// tracks; the editor on strClipToAdd only supplies the track list. Returns true without
+        /// changing anything when strClipToAdd has no tracks.
         /// </summary>
         public bool AddAudioTrack(string strClip, string strClipToAdd, int nMarkIn, int nMarkOut, int nOffset)
         {
-            ISimpleEditor srcEditor = null;
-            ISimpleEditor dstEditor = null;
+            ISimpleEditor clipEditor = null;
+            ISimpleEditor clipToAddEditor = null;
             try
             {
-                IMediaMgr ieFile = GetMediaMgrInterface();
-                if (ieFile == null)
+                IMediaMgr media = GetMediaMgrInterface();
+                if (media == null)
                     return false;
 
-                string strDstClip = GetURI(strClipToAdd);
-                string strSrcClip = GetURI(strClip);
+                string strClipToAddURI = GetURI(strClipToAdd);
+                string strClipURI = GetURI(strClip);
 
-                srcEditor = ieFile.CreateEditor(strSrcClip);
-                dstEditor = ieFile.CreateEditor(strDstClip);
+                clipEditor = media.CreateEditor(strClipURI);
+                clipToAddEditor = media.CreateEditor(strClipToAddURI);
 
-                if (srcEditor == null)
+                if (clipEditor == null)
                 {
                     return false;
                 }
-                if (dstEditor == null)
+                if (clipToAddEditor == null)
                 {
                     return false;
                 }
 
-                ITrackEditor trackEditor = (ITrackEditor)srcEditor;
+                ITrackEditor trackEditor = (ITrackEditor)clipEditor;
 
                 if (trackEditor == null)
                     return false;
 
-                string dststrxml;
-                dstEditor.GetXml("", out dststrxml);
+                string strXmlToAdd;
+                clipToAddEditor.GetXml("", out strXmlToAdd);
 
                 // The track list comes from strClipToAdd's XML, so each TrackId passed to AddTrack
                 // below is an id in that clip.
-                List<CSTrackInfo> TrackInfoList = ReadCSTrackInfor(dststrxml);
+                List<CSTrackInfo> TrackInfoList = ReadCSTrackInfor(strXmlToAdd);
                 if (TrackInfoList.Count > 0)
                 {
                     int markinDst = Int32.MinValue;
@@ -109,8 +108,8 @@ namespace MediaServerChannelController
             }
             finally
             {
-                if (srcEditor != null) CloseSimpleEditor(srcEditor);
-                if (dstEditor != null) CloseSimpleEditor(dstEditor);
+                if (clipEditor != null) CloseSimpleEditor(clipEditor);
+                if (clipToAddEditor != null) CloseSimpleEditor(clipToAddEditor);
             }
         }
 
@@ -125,11 +124,11 @@ namespace MediaServerChannelController
             {
                 strClip = GetURI(strClip);
 
-                IMediaMgr ieFile = GetMediaMgrInterface();
-                if (ieFile == null)
+                IMediaMgr media = GetMediaMgrInterface();
+                if (media == null)
                     return false;
 
-                editor = ieFile.CreateEditor(strClip);
+                editor = media.CreateEditor(strClip);
 
                 if (editor == null)
                 {
@@ -424,8 +423,8 @@ namespace MediaServerChannelController
         /// </summary>
         public bool AddKeyTrack(string strClip, string strClipToAdd, int nMarkIn, int nMarkOut, int nOffset)
         {
-            ISimpleEditor srcEditor = null;
-            ISimpleEditor dstEditor = null;
+            ISimpleEditor clipEditor = null;
+            ISimpleEditor clipToAddEditor = null;
             try
             {
                 int numSrcVTracks = 0;
@@ -436,17 +435,17 @@ namespace MediaServerChannelController
                 int numDestVTracks = 0;
                 GetNumOfVideoTracks(strClip, out numDestVTracks);
 
-                IMediaMgr ieFile = GetMediaMgrInterface();
-                if (ieFile == null)
+                IMediaMgr media = GetMediaMgrInterface();
+                if (media == null)
                     return false;
-                string strDstClip = GetURI(strClip);
+                string strClipURI = GetURI(strClip);
 
-                srcEditor = ieFile.CreateEditor(strDstClip);
-                if (srcEditor == null)
+                clipEditor = media.CreateEditor(strClipURI);
+                if (clipEditor == null)
                 {
                     return false;
                 }
-                ITrackEditor trackEditor = (ITrackEditor)srcEditor;
+                ITrackEditor trackEditor = (ITrackEditor)clipEditor;
                 if (trackEditor == null)
                     return false;
 
@@ -458,17 +457,17 @@ namespace MediaServerChannelController
                 // A source video track is added only when strClip has at most one video track.
                 if (numDestVTracks <= 1)
                 {
-                    string strSrcClip = GetURI(strClipToAdd);
-                    dstEditor = ieFile.CreateEditor(strSrcClip);
-                    if (dstEditor == null)
+                    string strClipToAddURI = GetURI(strClipToAdd);
+                    clipToAddEditor = media.CreateEditor(strClipToAddURI);
+                    if (clipToAddEditor == null)
                     {
                         return false;
                     }
 
-                    string dststrxmlSrc;
-                    dstEditor.GetXml("", out dststrxmlSrc);
+                    string strXmlToAdd;
+                    clipToAddEditor.GetXml("", out strXmlToAdd);
 
-                    List<CSTrackInfo> TrackInfoListSrc = ReadCSTrackInfor(dststrxmlSrc);
+                    List<CSTrackInfo> TrackInfoListSrc = ReadCSTrackInfor(strXmlToAdd);
                     if (TrackInfoListSrc.Count > 0)
                     {
                         foreach (CSTrackInfo TrackInfo in TrackInfoListSrc)
@@ -528,8 +527,8 @@ namespace MediaServerChannelController
             }
             finally
             {
-                if (srcEditor != null) CloseSimpleEditor(srcEditor);
-                if (dstEditor != null) CloseSimpleEditor(dstEditor);
+                if (clipEditor != null) CloseSimpleEditor(clipEditor);
+                if (clipToAddEditor != null) CloseSimpleEditor(clipToAddEditor);
             }
         }
 
@@ -544,11 +543,11 @@ namespace MediaServerChannelController
             {
                 strClip = GetURI(strClip);
 
-                IMediaMgr ieFile = GetMediaMgrInterface();
-                if (ieFile == null)
+                IMediaMgr media = GetMediaMgrInterface();
+                if (media == null)
                     return false;
 
-                editor = ieFile.CreateEditor(strClip);
+                editor = media.CreateEditor(strClip);
 
                 if (editor == null)
                 {
@@ -610,12 +609,12 @@ namespace MediaServerChannelController
             try
             {
                 //Get numOfVideoTrack
-                IMediaMgr ieFile = GetMediaMgrInterface();
-                if (ieFile == null)
+                IMediaMgr media = GetMediaMgrInterface();
+                if (media == null)
                     return false;
                 // The tick counts on the pre and post log lines time the server call.
                 Log(LogType.LOG_IMPORTANT, "[{0}] Pre GetProperty [{1}][{2}]\t{3}", m_strServerName, strClip, "numV", Environment.TickCount);
-                object value = ieFile.GetProperty(GetURI(strClip), "numV");
+                object value = media.GetProperty(GetURI(strClip), "numV");
                 Log(LogType.LOG_IMPORTANT, "[{0}] Post GetProperty [{1}][{2}]\t{3}", m_strServerName, strClip, "numV", Environment.TickCount);
                 if (value == null)
                     return false;
@@ -640,9 +639,9 @@ namespace MediaServerChannelController
         {
             try
             {
-                IMediaMgr ieFile = GetMediaMgrInterface();
+                IMediaMgr media = GetMediaMgrInterface();
                 string propname = "movieSize";
-                object value = ieFile.GetProperty(GetURI(strClip), propname);
+                object value = media.GetProperty(GetURI(strClip), propname);
                 if (value != null)
                 {
                     Int32 movieSize = System.Convert.ToInt32(value);
@@ -780,11 +779,11 @@ namespace MediaServerChannelController
             {
                 strClip = GetURI(strClip);
 
-                IMediaMgr ieFile = GetMediaMgrInterface();
-                if (ieFile == null)
+                IMediaMgr media = GetMediaMgrInterface();
+                if (media == null)
                     return false;
 
-                editor = ieFile.CreateEditor(strClip);
+                editor = media.CreateEditor(strClip);
 
                 if (editor == null)
                 {
@@ -838,19 +837,19 @@ namespace MediaServerChannelController
 
             try
             {
-                IMediaMgr ieFile = GetMediaMgrInterface();
-                if (ieFile == null)
+                IMediaMgr media = GetMediaMgrInterface();
+                if (media == null)
                     return false;
 
-                if (ieFile.AssetExists(GetURI(newStrClip)))
+                if (media.AssetExists(GetURI(newStrClip)))
                 {
                     Log(LogType.LOG_IMPORTANT, "[{0}] Pre DeleteAsset [{1}]\t{2}", m_strServerName, newStrClip, Environment.TickCount);
-                    ieFile.DeleteAsset(GetURI(newStrClip));
+                    media.DeleteAsset(GetURI(newStrClip));
                     Log(LogType.LOG_IMPORTANT, "[{0}] Post DeleteAsset [{1}]\t{2}", m_strServerName, newStrClip, Environment.TickCount);
                 }
 
                 Log(LogType.LOG_IMPORTANT, "[{0}] Pre CopyAsset [{1}][{2}]\t{3}", m_strServerName, strClip, newStrClip, Environment.TickCount);
-                ieFile.CopyAsset(GetURI(strClip), GetURI(newStrClip));
+                media.CopyAsset(GetURI(strClip), GetURI(newStrClip));
                 Log(LogType.LOG_IMPORTANT, "[{0}] Post CopyAsset [{1}][{2}]\t{3}", m_strServerName, strClip, newStrClip, Environment.TickCount);
                 return true;
             }

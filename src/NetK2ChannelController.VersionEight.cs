@@ -20,28 +20,28 @@ namespace MediaServerChannelController
 
         public bool AddKeyTrack(string strClip, string strClipToAdd, TC tcMarkIn, int nMarkOut, TC tcOffset)
         {
-            ISimpleEditor ed = null, ps = null;
+            ISimpleEditor ed = null, edToAdd = null;
 
             try
             {
-                int bin = 0;
+                int numSrcVTracks = 0;
                 // A source clip with zero video tracks leaves the target untouched, and the method
                 // still returns true.
-                GetNumOfVideoTracks(strClipToAdd, out bin);
-                if (bin != 0)
+                GetNumOfVideoTracks(strClipToAdd, out numSrcVTracks);
+                if (numSrcVTracks != 0)
                 {
-                    int tc = 0;
-                    GetNumOfVideoTracks(strClip, out tc);
+                    int numDestVTracks = 0;
+                    GetNumOfVideoTracks(strClip, out numDestVTracks);
 
-                    IMediaMgr m_mediaMgr = GetMediaMgrInterface();
-                    if (m_mediaMgr == null)
+                    IMediaMgr media = GetMediaMgrInterface();
+                    if (media == null)
                     {
                         return false;
                     }
 
                     // The editor is opened on the target clip. Tracks from strClipToAdd are added
                     // into it.
-                    ed = m_mediaMgr.CreateEditor(GetURI(strClip));
+                    ed = media.CreateEditor(GetURI(strClip));
                     if (ed == null)
                     {
                         return false;
@@ -61,16 +61,16 @@ namespace MediaServerChannelController
 
                     // Tracks are only added when the target clip has at most one video track. With
                     // two or more, only the two ReplaceTrack calls below run.
-                    if (tc <= 1)
+                    if (numDestVTracks <= 1)
                     {
-                        ps = m_mediaMgr.CreateEditor(GetURI(strClipToAdd));
-                        if (ps == null)
+                        edToAdd = media.CreateEditor(GetURI(strClipToAdd));
+                        if (edToAdd == null)
                         {
                             return false;
                         }
 
                         string xml;
-                        ps.GetXml("", out xml);
+                        edToAdd.GetXml("", out xml);
 
                         List<CSTrackInfo> lstTrackInfor = ReadCSTrackInfor(xml);
                         if (lstTrackInfor.Count > 0)
@@ -87,7 +87,7 @@ namespace MediaServerChannelController
                                     // then a placeholder track 0 written over the original mark
                                     // range, and then the same source track added a second time by
                                     // the call below.
-                                    if (tc == 0)
+                                    if (numDestVTracks == 0)
                                     {
                                         ted.AddTrack(GetURI(strClipToAdd), cSTrackInfo.TrackId, tcMarkIn.ToString(), nMarkOut, tcOffset.ToString(), out trackOrderNumber, out trackID);
 
@@ -125,14 +125,14 @@ namespace MediaServerChannelController
             finally
             {
                 // Both editors are closed on every path, including the early returns and
-                // exceptions. ps stays null unless the target had at most one video track.
+                // exceptions. edToAdd stays null unless the target had at most one video track.
                 if (ed != null)
                 {
                     CloseSimpleEditor(ed);
                 }
-                if (ps != null)
+                if (edToAdd != null)
                 {
-                    CloseSimpleEditor(ps);
+                    CloseSimpleEditor(edToAdd);
                 }
             }
         }
@@ -195,13 +195,13 @@ namespace MediaServerChannelController
                     return false;
                 }
 
-                IMediaMgr m_mediaMgr = GetMediaMgrInterface();
-                if (m_mediaMgr == null)
+                IMediaMgr media = GetMediaMgrInterface();
+                if (media == null)
                 {
                     return false;
                 }
                 Log(LogType.LOG_TYPE_DEBUG, "[{0}] Pre RenameAsset [{1}][{2}]\t{3}", m_strServerName, strClip, strNewClipName, Environment.TickCount);
-                m_mediaMgr.RenameAsset(GetURI(strClip),strNewClipName);
+                media.RenameAsset(GetURI(strClip),strNewClipName);
                 Log(LogType.LOG_TYPE_DEBUG, "[{0}] Post RenameAsset [{1}][{2}]\t{3}", m_strServerName, strClip, strNewClipName, Environment.TickCount);
 
                 return true;
@@ -226,14 +226,14 @@ namespace MediaServerChannelController
                     return "";
                 }
 
-                IMediaMgr m_mediaMgr = GetMediaMgrInterface();
-                if (m_mediaMgr == null)
+                IMediaMgr media = GetMediaMgrInterface();
+                if (media == null)
                 {
                     return "";
                 }
 
                 Log(LogType.LOG_TYPE_DEBUG, "[{0}] Pre CreateEditor [{1}]\t{2}", m_strServerName, strClip, Environment.TickCount);
-                ed = m_mediaMgr.CreateEditor(GetURI(strClip));
+                ed = media.CreateEditor(GetURI(strClip));
                 Log(LogType.LOG_TYPE_DEBUG, "[{0}] Post CreateEditor [{1}]\t{2}", m_strServerName, strClip, Environment.TickCount);
 
                 if (ed == null)
@@ -281,8 +281,8 @@ namespace MediaServerChannelController
             exception = null;
             try
             {
-                IMediaMgr m_mediaMgr = GetMediaMgrInterface();
-                if (m_mediaMgr == null)
+                IMediaMgr media = GetMediaMgrInterface();
+                if (media == null)
                 {
                     return "";
                 }
@@ -290,7 +290,7 @@ namespace MediaServerChannelController
 
 
                 Log(LogType.LOG_TYPE_DEBUG, "[{0}] Pre CreateEditor [{1}]\t{2}", m_strServerName, strClip, Environment.TickCount);
-                ed = m_mediaMgr.CreateEditor(GetURI(strClip));
+                ed = media.CreateEditor(GetURI(strClip));
                 Log(LogType.LOG_TYPE_DEBUG, "[{0}] Post CreateEditor [{1}]\t{2}", m_strServerName, strClip, Environment.TickCount);
             
 
@@ -348,22 +348,22 @@ namespace MediaServerChannelController
                     return false;
                 }
 
-                IMediaMgr m_mediaMgr = GetMediaMgrInterface();
-                if (m_mediaMgr == null)
+                IMediaMgr media = GetMediaMgrInterface();
+                if (media == null)
                 {
                     return false;
                 }
 
                 // if clip existes, delete it first
-                if (m_mediaMgr.AssetExists(GetURI(newStrClip)))
+                if (media.AssetExists(GetURI(newStrClip)))
                 {
                     Log(LogType.LOG_TYPE_DEBUG, "[{0}] Pre DeleteAsset [{1}]\t{2}", m_strServerName, newStrClip, Environment.TickCount);
-                    m_mediaMgr.DeleteAsset(GetURI(newStrClip));
+                    media.DeleteAsset(GetURI(newStrClip));
                     Log(LogType.LOG_TYPE_DEBUG, "[{0}] Post DeleteAsset [{1}]\t{2}", m_strServerName, newStrClip, Environment.TickCount);
                 }
 
                 Log(LogType.LOG_TYPE_DEBUG, "[{0}] Pre CreateEditor [{1}]\t{2}", m_strServerName, newStrClip, Environment.TickCount);
-                ed = m_mediaMgr.CreateEditor(GetURI(newStrClip));
+                ed = media.CreateEditor(GetURI(newStrClip));
                 Log(LogType.LOG_TYPE_DEBUG, "[{0}] Post CreateEditor [{1}]\t{2}", m_strServerName, newStrClip, Environment.TickCount);
 
                 if (ed == null)
@@ -420,22 +420,22 @@ namespace MediaServerChannelController
                 }
                 // The as cast yields null when the manager does not implement IMediaMgr3, and that
                 // is reported as false rather than an exception.
-                IMediaMgr3 m_mediaMgr = GetMediaMgrInterface() as IMediaMgr3;
-                if (m_mediaMgr == null)
+                IMediaMgr3 media3 = GetMediaMgrInterface() as IMediaMgr3;
+                if (media3 == null)
                 {
                     return false;
                 }
 
                 Log(LogType.LOG_TYPE_DEBUG, "[{0}] Pre InvokeRenameBin [{1}][{2}]\t{3}", m_strServerName, oldURI, newBin, Environment.TickCount);
                 // The old bin is passed as a full URI while the new name is passed as given.
-                int asyncHandle = m_mediaMgr.InvokeRenameBin(GetBinFullURI(oldURI), newBin);
+                int asyncHandle = media3.InvokeRenameBin(GetBinFullURI(oldURI), newBin);
                 Log(LogType.LOG_TYPE_DEBUG, "[{0}] Post InvokeRenameBin [{1}][{2}]\t{3}", m_strServerName, oldURI, newBin, Environment.TickCount);
 
                 int nPctComplete = 0;
                 string sCurrentUri = string.Empty;
                 int nErrorCount = 0;
                 Log(LogType.LOG_TYPE_DEBUG, "[{0}] Pre GetAsyncStatus \t{1}", m_strServerName, Environment.TickCount);
-                m_mediaMgr.GetAsyncStatus(asyncHandle, out nPctComplete, out sCurrentUri, out nErrorCount);
+                media3.GetAsyncStatus(asyncHandle, out nPctComplete, out sCurrentUri, out nErrorCount);
                 Log(LogType.LOG_TYPE_DEBUG, "[{0}] Post GetAsyncStatus [Percent Complete: {1}][Current Uri: {2}][Error Count: {3}]\t{4}", m_strServerName, nPctComplete, sCurrentUri, nErrorCount, Environment.TickCount);
 
                 // This polls again with no pause between calls. It only leaves when the server
@@ -443,7 +443,7 @@ namespace MediaServerChannelController
                 while (nPctComplete < 100)
                 {
                     Log(LogType.LOG_TYPE_DEBUG, "[{0}] Pre GetAsyncStatus \t{1}", m_strServerName, Environment.TickCount);
-                    m_mediaMgr.GetAsyncStatus(asyncHandle, out nPctComplete, out sCurrentUri, out nErrorCount);
+                    media3.GetAsyncStatus(asyncHandle, out nPctComplete, out sCurrentUri, out nErrorCount);
                     Log(LogType.LOG_TYPE_DEBUG, "[{0}] Post GetAsyncStatus [Percent Complete: {1}][Current Uri: {2}][Error Count: {3}]\t{4}", m_strServerName, nPctComplete, sCurrentUri, nErrorCount, Environment.TickCount);
                 }
 
@@ -451,7 +451,7 @@ namespace MediaServerChannelController
                 // handle is closed.
                 System.Threading.Thread.Sleep(500);
 
-                m_mediaMgr.CloseAsyncOp(asyncHandle, out errList, out errUriList);
+                media3.CloseAsyncOp(asyncHandle, out errList, out errUriList);
 
                 // Any non-null list counts as failure, even if it holds no entries. Callers
                 // receive both lists through the out parameters.
@@ -481,14 +481,14 @@ namespace MediaServerChannelController
 
             try
             {
-                IMediaMgr m_mediaMgr = GetMediaMgrInterface();
-                if (m_mediaMgr == null)
+                IMediaMgr media = GetMediaMgrInterface();
+                if (media == null)
                 {
                     return false;
                 }
 
                 Log(LogType.LOG_TYPE_DEBUG, "[{0}] Pre CreateEditor [{1}]\t{2}", m_strServerName, strClip, Environment.TickCount);
-                ed = m_mediaMgr.CreateEditor(GetURI(strClip));
+                ed = media.CreateEditor(GetURI(strClip));
                 Log(LogType.LOG_TYPE_DEBUG, "[{0}] Post CreateEditor [{1}]\t{2}", m_strServerName, strClip, Environment.TickCount);
 
                 if (ed == null)
@@ -532,15 +532,15 @@ namespace MediaServerChannelController
 
             try
             {
-                IMediaMgr m_mediaMgr = GetMediaMgrInterface();
-                if (m_mediaMgr == null)
+                IMediaMgr media = GetMediaMgrInterface();
+                if (media == null)
                 {
                     return false;
                 }
 
                 string strPropertyName = "dropframe";
                 Log(LogType.LOG_TYPE_DEBUG, "[{0}] Pre GetProperty [{1}][{2}]\t{3}", m_strServerName, strClip, strPropertyName, Environment.TickCount);
-                object objValue = m_mediaMgr.GetProperty(GetURI(strClip), strPropertyName);
+                object objValue = media.GetProperty(GetURI(strClip), strPropertyName);
                 Log(LogType.LOG_TYPE_DEBUG, "[{0}] Post GetProperty [{1}][{2}]\t{3}", m_strServerName, strClip, strPropertyName, Environment.TickCount);
 
                 // A missing property is reported as failure, not as "not drop frame".
@@ -601,12 +601,11 @@ namespace MediaServerChannelController
         #endregion
 
         /// <summary>
-        /// Despite the name, the argument is the XML text itself, as passed to LoadXml, not a file
-        /// path.
+        /// The argument is the XML text itself, as passed to LoadXml, not a file path.
         /// </summary>
-        public List<CSTrackInfo> ReadCSTrackInfor(string xmlPath)
+        public List<CSTrackInfo> ReadCSTrackInfor(string xml)
         {
-            return IsVersionEight ? ReadVersionEightTrackInfo(xmlPath) : ReadBelowVersionEightTrackInfo(xmlPath);
+            return IsVersionEight ? ReadVersionEightTrackInfo(xml) : ReadBelowVersionEightTrackInfo(xml);
         }
         private List<CSTrackInfo> ReadVersionEightTrackInfo(string clipToBeAddedXml)
         {
@@ -638,8 +637,8 @@ namespace MediaServerChannelController
 
                         if (mediaFileNode != null)
                         {
-                            string FileName = mediaFileNode.Attributes.GetNamedItem("FileName").Value;
-                            string trackNumberStr = FileName.Substring(FileName.Length - 1, 1);
+                            string fileName = mediaFileNode.Attributes.GetNamedItem("FileName").Value;
+                            string trackNumberStr = fileName.Substring(fileName.Length - 1, 1);
                             // Only the last character of the media file name is looked at. A name
                             // ending in "0" gives track number 1, and any other last character
                             // gives 2. For example, "clipV0" gives 1, while "clipV1" and "clipV7"

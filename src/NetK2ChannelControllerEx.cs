@@ -480,14 +480,14 @@ namespace MediaServerChannelController
 
         #endregion xml Utilities
 
-        public long GetMaxMpegDataRate(int m_lChanIndex)
+        public long GetMaxMpegDataRate(int chanIndex)
         {
             try
             {
                 XmlNode videoCodecNode = null;
                 // The codec element is checked first; if it is missing, the method returns 0
                 // without reading the attribute.
-                string xmlPath = string.Format("//VideoCodec[@id=//Channel[@channelIndex=\"{0}\"]/Video/VideoCodecComponent/@id]", m_lChanIndex);
+                string xmlPath = string.Format("//VideoCodec[@id=//Channel[@channelIndex=\"{0}\"]/Video/VideoCodecComponent/@id]", chanIndex);
                 videoCodecNode = TrySelectSingleNode(xmlPath);
                 if (videoCodecNode != null)
                 {
@@ -508,7 +508,7 @@ namespace MediaServerChannelController
             return 0;
         }
 
-        public long GetMaxSDDataRate(int m_lChanIndex)
+        public long GetMaxSDDataRate(int chanIndex)
         {
             // Test if SD codec is of IMX variety or DVCPRO50
             string sdCodecType = string.Empty;
@@ -517,10 +517,10 @@ namespace MediaServerChannelController
             bool bContained50Tag = false;
             try
             {
-                xmlPath = string.Format("//VideoCodec[@id=//Channel[@channelIndex=\"{0}\"]/Video/VideoCodecComponent/@id]/Mpeg/@profileLevel", m_lChanIndex);
+                xmlPath = string.Format("//VideoCodec[@id=//Channel[@channelIndex=\"{0}\"]/Video/VideoCodecComponent/@id]/Mpeg/@profileLevel", chanIndex);
                 sdCodecType = GetXmlAttributeValue(xmlPath);
 
-                xmlPath = string.Format("//VideoCodec[@id=//Channel[@channelIndex=\"{0}\"]/Video/VideoCodecComponent/@id]", m_lChanIndex);
+                xmlPath = string.Format("//VideoCodec[@id=//Channel[@channelIndex=\"{0}\"]/Video/VideoCodecComponent/@id]", chanIndex);
                 // A Dv50 attribute on the channel's codec counts as 50, whatever its value.
                 if (Exists(xmlPath + "/@Dv50"))
                 {
@@ -542,12 +542,12 @@ namespace MediaServerChannelController
             return maxDVCDataRate;
         }
 
-        public XmlNode GetVideoCodecComponent(int m_lChanIndex)
+        public XmlNode GetVideoCodecComponent(int chanIndex)
         {
             try
             {
                 XmlNode videoCodecNode = null;
-                string xmlPath = string.Format("//VideoCodec[@id=//Channel[@channelIndex=\"{0}\"]/Video/VideoCodecComponent/@id]", m_lChanIndex);
+                string xmlPath = string.Format("//VideoCodec[@id=//Channel[@channelIndex=\"{0}\"]/Video/VideoCodecComponent/@id]", chanIndex);
                 videoCodecNode = TrySelectSingleNode(xmlPath);
                 return videoCodecNode;
             }
@@ -562,13 +562,13 @@ namespace MediaServerChannelController
         /// Returns a list of XML nodes describing the slomo capable Player/Recorders present
         /// in the system.
         /// </summary>
-        /// <param name="m_lChanIndex"></param>
+        /// <param name="chanIndex"></param>
         /// <returns></returns>
-        public XmlNodeList GetSloMoRecorderNodeList(int m_lChanIndex)
+        public XmlNodeList GetSloMoRecorderNodeList(int chanIndex)
         {
             try
             {
-                XmlNode node = GetVideoCodecComponent(m_lChanIndex);
+                XmlNode node = GetVideoCodecComponent(chanIndex);
                 // A null codec node makes SelectNodes throw inside TrySelectNodes; that is logged
                 // and null is returned. Callers must therefore handle null as well as an empty
                 // list.
@@ -585,13 +585,13 @@ namespace MediaServerChannelController
         /// Returns a list of Player/Recorders that support the K2KeyFillPlayer interface;
         /// that is, they have >1 video encoder.
         /// </summary>
-        /// <param name="m_lChanIndex"></param>
+        /// <param name="chanIndex"></param>
         /// <returns></returns>
-        public XmlNodeList GetCamKeyFillPlayerRecorderNodeList(int m_lChanIndex)
+        public XmlNodeList GetCamKeyFillPlayerRecorderNodeList(int chanIndex)
         {
             try
             {
-                XmlNode node = GetVideoCodecComponent(m_lChanIndex);
+                XmlNode node = GetVideoCodecComponent(chanIndex);
                 // The filter runs on the codec node's direct children only and keeps those whose
                 // numEncoders is numerically above 1.
                 return TrySelectNodes (node, "*[@numEncoders>1]");
