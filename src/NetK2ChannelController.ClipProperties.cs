@@ -36,10 +36,7 @@ namespace MediaServerChannelController
         /// </summary>
         private AppServerMgrProxy GetAppServerMgrProxy()
         {
-            AppServerMgrProxy appServerMgrProxy = null;
-            appServerMgrProxy = m_appServerMgrProxy;
-
-            return appServerMgrProxy;
+            return m_appServerMgrProxy;
         }
 
         /// <summary>
@@ -90,7 +87,7 @@ namespace MediaServerChannelController
                 }
                 else
                 {
-                    strURI += "V:/";
+                    strURI += DEFAULT_VOLUME + "/";
                     strURI += NetK2ChannelController.DEFAULT_BIN + "/";
                 }
 
@@ -130,7 +127,7 @@ namespace MediaServerChannelController
                 }
                 else
                 {
-                    strURI += "V:/";
+                    strURI += DEFAULT_VOLUME + "/";
                     strURI += strBin;
                 }
             }
@@ -198,8 +195,6 @@ namespace MediaServerChannelController
                         if (nNumResults > 0)
                         {
                             int nDataIndex = 0;
-                            int nNumPerPoll = NetK2ChannelController.NUM_PER_POLL;
-
                             int nNumActual = 0;
 
                             // Results are read in pages of NUM_PER_POLL starting at nDataIndex.
@@ -229,7 +224,7 @@ namespace MediaServerChannelController
                                 // names.
                                 nDataIndex += nNumActual;
                             }
-                            while (nNumActual > 0 && nNumActual == nNumPerPoll);
+                            while (nNumActual > 0 && nNumActual == NetK2ChannelController.NUM_PER_POLL);
                         }
 
                         // The result handle is closed only when EnumerateAssets returned a

@@ -384,7 +384,7 @@ namespace MediaServerChannelController
                 
                 // now delete it.
                 Log(LogType.LOG_DEBUG, "[{0}] Pre DeleteAsset [{1}]\t{2}", m_strServerName, strClip, Environment.TickCount);
-                ((IMediaMgr)media3).DeleteAsset(GetURI(strClip));
+                media3.DeleteAsset(GetURI(strClip));
                 Log(LogType.LOG_DEBUG, "[{0}] Post DeleteAsset [{1}]\t{2}", m_strServerName, strClip, Environment.TickCount);
                 return true;
             }
@@ -529,7 +529,7 @@ namespace MediaServerChannelController
 		    if (GetVolumes(out saVolume) == -1)
 			return false;
 		    
-		    strVolume = (string)saVolume[0];
+		    strVolume = saVolume[0];
 		}
                 return true;
             }

@@ -94,7 +94,7 @@ namespace MediaServerChannelController
                 }
                 else
                 {
-                    strBinURI += "V:/";
+                    strBinURI += DEFAULT_VOLUME + "/";
                     strBinURI += DEFAULT_BIN;
                 }
             }
@@ -325,9 +325,8 @@ namespace MediaServerChannelController
             string strModel = "";
             try
             {
-                // This is a fixed XPath, and string.Format has no placeholders to fill. An empty
-                // string is returned when the lookup throws.
-                string strModelXpath = string.Format("Config/System/@model");
+                // An empty string is returned when the lookup throws.
+                string strModelXpath = "Config/System/@model";
                 strModel = GetXmlAttributeValue(strModelXpath);
             }
             catch (Exception e)
@@ -343,11 +342,9 @@ namespace MediaServerChannelController
             {
                 if (editor != null)
                 {
-                    // The editor is detached before it is disposed. Setting the parameter to null
-                    // affects only this local copy and leaves the caller's variable unchanged.
+                    // The editor is detached before it is disposed.
                     editor.Detach();
                     ((IDisposable)editor).Dispose();
-                    editor = null;
                 }
             }
             catch(Exception e)
@@ -364,7 +361,6 @@ namespace MediaServerChannelController
                 if (configMgr != null)
                 {
                     ((IDisposable)configMgr).Dispose();
-                    configMgr = null;
                 }
             }
             catch (Exception e)
@@ -380,7 +376,6 @@ namespace MediaServerChannelController
                 if (chanStatus != null)
                 {
                     ((IDisposable)chanStatus).Dispose();
-                    chanStatus = null;
                 }
             }
             catch (Exception e)

@@ -335,19 +335,19 @@ namespace MediaServerChannelController
                         int status = Int32.Parse(outValue.ToString());
                         switch (status)
                         {
-                            case 0:
+                            case TRANSFER_STATUS_PENDING:
                                 xfrState = XfrOpState.XFER_QUEUED;
                                 break;
-                            case 1:
+                            case TRANSFER_STATUS_TRANSFERING:
                                 xfrState = XfrOpState.XFER_ACTIVE;
                                 break;
-                            case 2:
+                            case TRANSFER_STATUS_DONE:
                                 xfrState = XfrOpState.XFER_COMPLETED;
                                 break;
-                            case 3:
+                            case TRANSFER_STATUS_ERROR:
                                 xfrState = XfrOpState.XFER_ERROR;
                                 break;
-                            case 4:
+                            case TRANSFER_STATUS_ABORTED:
                                 xfrState = XfrOpState.XFER_CANCEL_PENDING;
                                 break;
                             default:
@@ -356,9 +356,9 @@ namespace MediaServerChannelController
                         }
                         // For error, cancel pending and unknown states, the error code is read and
                         // the percentage is skipped.
-                        if ((status != 0) &&
-                            (status != 1) &&
-                            (status != 2))
+                        if ((status != TRANSFER_STATUS_PENDING) &&
+                            (status != TRANSFER_STATUS_TRANSFERING) &&
+                            (status != TRANSFER_STATUS_DONE))
                         {
                             m_xfrQueue.GetXfrItemProperty(token, "errorcode", out outValue);
                             errorCode = System.Convert.ToInt32(outValue);
@@ -644,8 +644,7 @@ namespace MediaServerChannelController
                 object value = media.GetProperty(GetURI(strClip), propname);
                 if (value != null)
                 {
-                    Int32 movieSize = System.Convert.ToInt32(value);
-                    return movieSize;
+                    return System.Convert.ToInt32(value);
                 }
                 else
                     throw new Exception("Error in getting " + strClip + " size");
@@ -672,7 +671,7 @@ namespace MediaServerChannelController
                     return false;
 
 
-                ISimplePlayerRecorder simplePlayerRec = (ISimplePlayerRecorder)ControllerPool.Instance.GetController(chanIndex);
+                ISimplePlayerRecorder simplePlayerRec = ControllerPool.Instance.GetController(chanIndex);
 
                 if (simplePlayerRec == null)
                 {
@@ -704,7 +703,7 @@ namespace MediaServerChannelController
             {
                 if (GetCurrentLoadedClipName(chanIndex) != string.Empty)
                 {
-                    ISimplePlayerRecorder simplePlayerRec = (ISimplePlayerRecorder)ControllerPool.Instance.GetController(chanIndex);
+                    ISimplePlayerRecorder simplePlayerRec = ControllerPool.Instance.GetController(chanIndex);
 
                     if (simplePlayerRec == null)
                     {
@@ -738,7 +737,7 @@ namespace MediaServerChannelController
         {
             try
             {
-                ISimplePlayerRecorder simplePlayerRec = (ISimplePlayerRecorder)ControllerPool.Instance.GetController(chanIndex);
+                ISimplePlayerRecorder simplePlayerRec = ControllerPool.Instance.GetController(chanIndex);
 
                 if (simplePlayerRec == null)
                 {
@@ -871,7 +870,7 @@ namespace MediaServerChannelController
             {
                 if (!IsChannelDefault(chanIndex))
                 {
-                    ISimplePlayerRecorder simplePlayerRec = (ISimplePlayerRecorder)ControllerPool.Instance.GetController(chanIndex);
+                    ISimplePlayerRecorder simplePlayerRec = ControllerPool.Instance.GetController(chanIndex);
 
                     if (simplePlayerRec == null)
                     {

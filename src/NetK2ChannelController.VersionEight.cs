@@ -110,7 +110,7 @@ namespace MediaServerChannelController
                     // rewrites the target's own range from its original marks, which were read
                     // before any track was added. The second call writes the source clip over the
                     // caller's range.
-                    string xmlAddSub = string.Format(@"<Movie><Track TrackType=""PdrVideoTrack"" TrackNumber=""1"" SourceNumber=""0""/></Movie>");
+                    string xmlAddSub = @"<Movie><Track TrackType=""PdrVideoTrack"" TrackNumber=""1"" SourceNumber=""0""/></Movie>";
                     ted.ReplaceTrack("", tcMarkIn_Before.ToString(), tcMarkOut_Before.ToString(), new TC(0).ToString(), xmlAddSub);
                     ted.ReplaceTrack(GetURI(strClipToAdd), tcMarkIn.ToString(), nMarkOut, tcOffset.ToString(), xmlAddSub);
                 }

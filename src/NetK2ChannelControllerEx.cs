@@ -459,8 +459,7 @@ namespace MediaServerChannelController
                     xDoc.XmlResolver = null;
                     xDoc.LoadXml(strConfigXml);
 
-                    XmlNode node = xDoc.SelectSingleNode(xmlPath);
-                    return node;
+                    return xDoc.SelectSingleNode(xmlPath);
                 }
             }
             catch (Exception exp)
@@ -546,10 +545,8 @@ namespace MediaServerChannelController
         {
             try
             {
-                XmlNode videoCodecNode = null;
                 string xmlPath = string.Format("//VideoCodec[@id=//Channel[@channelIndex=\"{0}\"]/Video/VideoCodecComponent/@id]", chanIndex);
-                videoCodecNode = TrySelectSingleNode(xmlPath);
-                return videoCodecNode;
+                return TrySelectSingleNode(xmlPath);
             }
             catch (Exception exp)
             {
@@ -607,8 +604,7 @@ namespace MediaServerChannelController
         {
             try
             {
-                XmlNodeList nodeList = node.SelectNodes(xmlPath);
-                return nodeList;
+                return node.SelectNodes(xmlPath);
             }
             catch (Exception exp)
             {
